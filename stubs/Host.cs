@@ -23,7 +23,9 @@ namespace DeviceLightingHost
 {
     public class XmlStorage : IServerWriter, ILocalWriter
     {
-        public bool Read<T>(string path, string name, ref T item) => Read(Path.Combine(path, name + ".xml"), ref item);
+        private static string FileOf(string path, string name) => Path.Combine(path, name + ".xml");
+
+        public bool Read<T>(string path, string name, ref T item) => Read(FileOf(path, name), ref item);
 
         public bool Read<T>(string file, ref T item)
         {
@@ -37,7 +39,7 @@ namespace DeviceLightingHost
         public bool Write<T>(string path, string name, T item)
         {
             Directory.CreateDirectory(path);
-            using (var stream = File.Create(Path.Combine(path, name + ".xml")))
+            using (var stream = File.Create(FileOf(path, name)))
                 new XmlSerializer(typeof(T)).Serialize(stream, item);
             return true;
         }
@@ -49,11 +51,11 @@ namespace DeviceLightingHost
 
         public Utility(string root) => _root = root;
 
-        public string GetFeatureStoragePath(FeatureItem item, string profileId) =>
-            Path.Combine(_root, "Devices", item.Device.Product_ID.ToString(), "Profiles", profileId);
+        private string DeviceFolder(FeatureItem item) => Path.Combine(_root, "Devices", item.Device.Product_ID.ToString());
 
-        public string GetDefaultFilePath(FeatureItem item) =>
-            Path.Combine(_root, "Devices", item.Device.Product_ID.ToString(), "Defaults", item.Feature.Id.ToString());
+        public string GetFeatureStoragePath(FeatureItem item, string profileId) => Path.Combine(DeviceFolder(item), "Profiles", profileId);
+
+        public string GetDefaultFilePath(FeatureItem item) => Path.Combine(DeviceFolder(item), "Defaults", item.Feature.Id.ToString());
 
         public string GetAppSettings() => Path.Combine(_root, "AppSettings");
 
