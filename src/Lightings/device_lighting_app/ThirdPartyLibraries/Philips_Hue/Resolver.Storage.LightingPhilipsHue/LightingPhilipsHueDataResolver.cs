@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace Resolver.Storage.LightingPhilipsHue
 {
     using Common.Configurator;
@@ -160,7 +158,7 @@ namespace Resolver.Storage.LightingPhilipsHue
 
                         if (!read)
                         {
-                            this._logger.Error($"{MethodBase.GetCurrentMethod().Name}: {"Error while duplicating lighting effect on duplicate profile"}");
+                            this._logger.Error($"{MethodBase.GetCurrentMethod().Name}: Error while duplicating lighting effect on duplicate profile");
                         }
 
                     }
@@ -222,7 +220,7 @@ namespace Resolver.Storage.LightingPhilipsHue
 
                     if (!write)
                     {
-                        this._logger.Error($"{MethodBase.GetCurrentMethod().Name}: {"Error while writing default effect on creating new profile"}");
+                        this._logger.Error($"{MethodBase.GetCurrentMethod().Name}: Error while writing default effect on creating new profile");
                     }
                 }
             }
@@ -314,7 +312,7 @@ namespace Resolver.Storage.LightingPhilipsHue
                 return activeEffect;
             }
 
-            _logger.Error($"{MethodBase.GetCurrentMethod().Name}: {"Error while reading active lightpac"}");
+            _logger.Error($"{MethodBase.GetCurrentMethod().Name}: Error while reading active lightpac");
             return null;
         }
 
