@@ -106,7 +106,7 @@ namespace Resolver.Storage.LightingPhilipsHue
                         activeGroup), newEffects.Feature.Id.ToString(), ref newEffects);
 
                     LightingEffects oldEffects = new LightingEffects();
-                    bool readOld = _serverStorage.Read(Path.Combine(_util.GetFeatureStoragePath(oldProfile, oldProfile.ProfileId.ToString()),
+                    _serverStorage.Read(Path.Combine(_util.GetFeatureStoragePath(oldProfile, oldProfile.ProfileId.ToString()),
                         activeGroup), oldEffects.Feature.Id.ToString(), ref oldEffects);
 
                     if (read)
